@@ -209,7 +209,8 @@ namespace WpfApp1
 
                 if (!File.Exists(exe))
                 {
-                    WpfApp1.Services.DialogService.ShowMissingFile(this, exe);
+                    if (WpfApp1.Services.DialogService.ShowMissingFile(this, exe) == Controls.ErrorDialog.DialogAction.Retry)
+                        LaunchGame(relativeExePath, args);
                     return;
                 }
 
