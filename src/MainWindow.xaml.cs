@@ -25,7 +25,7 @@ namespace WpfApp1
 {
     public partial class MainWindow : Window
     {
-        private const string ManifestUrl = "http://updates.example/update/manifest.txt";
+        private const string ManifestUrl = "https://updates.example/update/manifest.txt";
         private const string VersionFileName = "version.txt"; // guarda a versão aplicada localmente
 
         private class Release
@@ -326,7 +326,7 @@ namespace WpfApp1
             }
         }
 
-        private async Task CheckAndUpdateAsync()
+        private async Task<bool> CheckAndUpdateAsync()
         {
             SetDownloadState(true);
             try
@@ -350,7 +350,7 @@ namespace WpfApp1
                     Pb.Value = 100;
                     Status("Todas atualizações instaladas com sucesso! ✔");
                     SetDownloadState(false);
-                    return;
+                    return true;
                 }
 
                 double step = 100.0 / updates.Count;
@@ -372,6 +372,7 @@ namespace WpfApp1
                     });
 
                     await DownloadFileWithProgressAsync(rel.Url, tempZip, prog);
+                    overall += (step * 0.75);
 
                     if (!string.IsNullOrWhiteSpace(rel.Sha256))
                     {
@@ -403,11 +404,13 @@ namespace WpfApp1
             {
                 MessageBox.Show($"Erro ao atualizar:\n{ex.Message}", "Atualizador", MessageBoxButton.OK, MessageBoxImage.Error);
                 Status("Erro durante atualização.");
+                return false;
             }
             finally
             {
                 SetDownloadState(false);
             }
+            return true;
         }
 
         private void Status(string msg)
@@ -590,7 +593,7 @@ namespace WpfApp1
 
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                var anim = new DoubleAnimation(pct, TimeSpan.FromMilliseconds(200));
+                                var anim = new DoubleAnimation(pct, TimeSpan.FromMilliseconds(200)) { FillBehavior = FillBehavior.Stop };
                                 Pb.BeginAnimation(ProgressBar.ValueProperty, anim);
                             });
                         }
@@ -694,8 +697,8 @@ namespace WpfApp1
 
                 CurrentVersionText.Text = $"Versão local: 0.0.0.0";
                 Status("Verificação completa iniciada...");
-                await CheckAndUpdateAsync();
-                Status("Verificação concluída. Launcher reinstalado!");
+                if (await CheckAndUpdateAsync()) Status("Verificação concluída. Launcher reinstalado!");
+                else await CheckForUpdatesAsync();
             }
             catch (Exception ex)
             {
