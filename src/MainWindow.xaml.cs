@@ -397,8 +397,8 @@ namespace WpfApp1
                 Pb.Value = 100;
                 Status("Todas atualizações instaladas com sucesso! ✔");
 
-                var sNowDone = await GetLocalVersionAsync();
-                CurrentVersionText.Text = $"Versão local: {sNowDone}";
+                var updatedVersion = await GetLocalVersionAsync();
+                CurrentVersionText.Text = $"Versão local: {updatedVersion}";
             }
             catch (Exception ex)
             {
