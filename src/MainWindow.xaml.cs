@@ -12,7 +12,6 @@ using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using WpfApp1.Services;
-using WpfApp1;
 
 using System.Diagnostics;
 using System.Collections.ObjectModel;
@@ -686,8 +685,7 @@ namespace WpfApp1
         {
             try
             {
-                bool result = ShowDarkConfirm("Reinstalar Atualizações", "Deseja realmente verificar e reinstalar todas as atualizações do launcher?");
-                if (!result) return;
+                if (!ShowDarkConfirm("Reinstalar Atualizações", "Deseja realmente verificar e reinstalar todas as atualizações do launcher?")) return;
 
                 string vpath = Path.Combine(_baseDir, VersionFileName);
                 if (File.Exists(vpath))
@@ -695,7 +693,7 @@ namespace WpfApp1
                     File.Delete(vpath);
                 }
 
-                CurrentVersionText.Text = $"Versão local: 0.0.0.0";
+                CurrentVersionText.Text = "Versão local: 0.0.0.0";
                 Status("Verificação completa iniciada...");
                 if (await CheckAndUpdateAsync()) Status("Verificação concluída. Launcher reinstalado!");
                 else await CheckForUpdatesAsync();
